@@ -102,7 +102,6 @@ public class ItemDrop : MonoBehaviour
 
         public enum ItemType
         {
-            None,
             Material,
             Utility,
             Trinket,
@@ -173,7 +172,6 @@ public class MessageHud
 {
     public enum MessageType
     {
-        TopLeft = 1,
         Center = 2,
     }
 }

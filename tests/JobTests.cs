@@ -65,7 +65,6 @@ public class JobTests
         player.EquipItem(Add(player, "SkaRubyRing"));
         Transform ring = Utils.FindChild(player.transform, "LeftHandRing1").Find("attach_LeftHandRing1(Clone)");
         Assert.True(ring.gameObject.activeInHierarchy);
-        Assert.Equal("model", ring.GetComponent<BodyFit>().Shown);
         Assert.Equal(["model"], ring.Cast<Transform>().Where(m => m.gameObject.activeSelf).Select(m => m.name));
 
         player.EquipItem(Add(player, "SkaWovenCollar"));
