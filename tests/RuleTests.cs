@@ -36,20 +36,20 @@ public class RuleTests
         string Shown(BodyFit fit)
             => string.Join(",", fit.transform.Cast<Transform>().Where(m => m.gameObject.activeSelf).Select(m => m.name));
 
-        BodyFit full = Wear(BodyFit.First, BodyFit.Second, BodyFit.Slim);
+        BodyFit full = Wear(BodyFit.Default, BodyFit.Feminine, BodyFit.Slim);
         Assert.Equal("model", Shown(full));
         body.SetModel(1);
         Game.Run(0.5f);
         Assert.Equal("model", Shown(full));
         Game.Run(0.6f);
         Assert.Equal("model_F", Shown(full));
-        Assert.Equal("model", Shown(Wear(BodyFit.First)));
+        Assert.Equal("model", Shown(Wear(BodyFit.Default)));
 
         Chainloader.PluginInfos["com.lanbevio.valheim.femininefigure"] = new PluginInfo();
         cache.SetValue(null, null);
         try
         {
-            Assert.Equal("model_FF", Shown(Wear(BodyFit.First, BodyFit.Second, BodyFit.Slim)));
+            Assert.Equal("model_FF", Shown(Wear(BodyFit.Default, BodyFit.Feminine, BodyFit.Slim)));
         }
         finally
         {
@@ -71,9 +71,9 @@ public class RuleTests
         Assert.Equal("item_skawovencollar_description", collar.DescriptionToken);
 
         BuiltPiece piece = new() { JointPosition = new Vector3(0, 1, 0) };
-        piece.ModelCentres[BodyFit.First] = new Vector3(0, 1.5f, 0);
-        piece.ModelCentres[BodyFit.Second] = new Vector3(0, 1.25f, 0);
-        Assert.Equal(0.25f, piece.CentreFromJoint(BodyFit.Second), 4);
+        piece.ModelCentres[BodyFit.Default] = new Vector3(0, 1.5f, 0);
+        piece.ModelCentres[BodyFit.Feminine] = new Vector3(0, 1.25f, 0);
+        Assert.Equal(0.25f, piece.CentreFromJoint(BodyFit.Feminine), 4);
         Assert.Equal(0.5f, piece.CentreFromJoint(BodyFit.Slim), 4);
     }
 }

@@ -10,10 +10,10 @@ namespace Jewelry;
 internal sealed class BodyFit : MonoBehaviour
 {
     /// <summary>The model shown for body shape 0, and the default.</summary>
-    public const string First = "model";
+    public const string Default = "model";
 
     /// <summary>The model shown for body shape 1.</summary>
-    public const string Second = "model_F";
+    public const string Feminine = "model_F";
 
     /// <summary>
     /// The model shown for body shape 1 when the Feminine Figure plugin is installed and the piece has it.
@@ -35,7 +35,7 @@ internal sealed class BodyFit : MonoBehaviour
     private float _nextCheck;
 
     /// <summary>The model currently shown, which the tests report.</summary>
-    public string Shown { get; private set; } = First;
+    public string Shown { get; private set; } = Default;
 
     internal static bool FeminineFigureInstalled
         => _feminineFigure ??= Chainloader.PluginInfos.ContainsKey(FeminineFigureGuid);
@@ -51,7 +51,7 @@ internal sealed class BodyFit : MonoBehaviour
     {
         if (bodyShape != 1)
         {
-            return First;
+            return Default;
         }
 
         // Transform.Find returns null when there is no such child. The slim model therefore needs
@@ -61,7 +61,7 @@ internal sealed class BodyFit : MonoBehaviour
             return Slim;
         }
 
-        return holder.Find(Second) ? Second : First;
+        return holder.Find(Feminine) ? Feminine : Default;
     }
 
     private void OnEnable()

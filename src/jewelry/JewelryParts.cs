@@ -41,7 +41,7 @@ internal sealed class BuiltPiece
     {
         // ModelCentres must hold an entry for the default model. Otherwise, an unmeasured model
         // makes the indexer throw.
-        Vector3 center = ModelCentres.TryGetValue(model, out Vector3 measured) ? measured : ModelCentres[BodyFit.First];
+        Vector3 center = ModelCentres.TryGetValue(model, out Vector3 measured) ? measured : ModelCentres[BodyFit.Default];
         // The distance is in metres, in the same space in which JointPosition and the centres were
         // measured.
         return Vector3.Distance(center, JointPosition);

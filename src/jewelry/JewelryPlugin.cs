@@ -56,7 +56,7 @@ internal sealed class JewelryPlugin : BaseUnityPlugin
             shared.m_itemType = ItemDrop.ItemData.ItemType.Utility;
             BuiltPiece piece = new() { Def = def, Shared = shared, WornVisual = new GameObject("attach_" + def.JointName).transform };
             piece.WornVisual.SetParent(prefab.transform);
-            foreach (string model in new[] { BodyFit.First, BodyFit.Second, BodyFit.Slim })
+            foreach (string model in new[] { BodyFit.Default, BodyFit.Feminine, BodyFit.Slim })
             {
                 Transform placeholder = GameObject.CreatePrimitive(PrimitiveType.Cube).transform;
                 placeholder.name = model;
