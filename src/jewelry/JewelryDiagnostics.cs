@@ -136,7 +136,7 @@ internal sealed class JewelryDiagnostics : MonoBehaviour
             // no item are skipped.
             Recipe recipe = ObjectDB.instance.m_recipes
                 .FirstOrDefault(r => r && r.m_item && r.m_item.gameObject.name == def.Id);
-            string recipeDone = "no recipe";
+            string recipeText = "no recipe";
             if (recipe != null)
             {
                 string costs = string.Join(", ", recipe.m_resources
@@ -144,7 +144,7 @@ internal sealed class JewelryDiagnostics : MonoBehaviour
                 string station = recipe.m_craftingStation
                     ? Localization.instance.Localize(recipe.m_craftingStation.m_name)
                     : "no crafting station";
-                recipeDone = $"recipe at {station} for {costs}";
+                recipeText = $"recipe at {station} for {costs}";
             }
 
             BuiltPiece piece = JewelryPlugin.Pieces.FirstOrDefault(p => p.Def.Id == def.Id);
@@ -154,7 +154,7 @@ internal sealed class JewelryDiagnostics : MonoBehaviour
                 ? string.Join(", ", prefab.transform.Cast<Transform>().Select(child => child.name))
                 : "";
             Say($"{def.Id}: {(prefab ? "in the item database" : "NOT in the item database")}, type {type}, parts [{children}], " +
-                $"{(piece?.Placed == true ? "set against its bone" : "NOT set against its bone")}, {recipeDone}");
+                $"{(piece?.Placed == true ? "set against its bone" : "NOT set against its bone")}, {recipeText}");
         }
     }
 
@@ -284,12 +284,12 @@ internal sealed class JewelryDiagnostics : MonoBehaviour
                 continue;
             }
 
-            StringBuilder answer = new($"{slotName} slot: {PrefabName(item)}. ");
+            StringBuilder report = new($"{slotName} slot: {PrefabName(item)}. ");
             List<GameObject> instances = field?.GetValue(equipment) as List<GameObject>;
             if (instances == null || instances.Count == 0)
             {
-                answer.Append("The game has hung nothing on the character for it.");
-                Say(answer.ToString());
+                report.Append("The game has hung nothing on the character for it.");
+                Say(report.ToString());
                 continue;
             }
 
@@ -302,16 +302,16 @@ internal sealed class JewelryDiagnostics : MonoBehaviour
             {
                 Transform t = instance.transform;
                 Transform parent = t.parent;
-                answer.Append($"Hung '{instance.name}' on '{(parent ? parent.name : "nothing")}', " +
+                report.Append($"Hung '{instance.name}' on '{(parent ? parent.name : "nothing")}', " +
                               $"active {instance.activeInHierarchy}, world scale {Vec(t.lossyScale)}.");
                 BodyFit fit = instance.GetComponentInChildren<BodyFit>();
                 // A piece with no BodyFit is reported as showing the default model.
-                string fitted = fit ? fit.Shown : BodyFit.First;
-                answer.Append($" Body shape {equipment.GetModelIndex()}, model '{fitted}' shown.");
+                string fitted = fit ? fit.Shown : BodyFit.Default;
+                report.Append($" Body shape {equipment.GetModelIndex()}, model '{fitted}' shown.");
                 Renderer[] renderers = instance.GetComponentsInChildren<Renderer>();
                 if (renderers.Length == 0)
                 {
-                    answer.Append(" It has no renderers.");
+                    report.Append(" It has no renderers.");
                     continue;
                 }
 
@@ -326,7 +326,7 @@ internal sealed class JewelryDiagnostics : MonoBehaviour
                 // Expressed in the player's local space, so the numbers do not depend on where the
                 // player stands or faces.
                 Vector3 offset = player.transform.InverseTransformPoint(visible.center);
-                answer.Append($" {renderers.Length} renderer(s), {renderers.Count(r => r.isVisible)}" +
+                report.Append($" {renderers.Length} renderer(s), {renderers.Count(r => r.isVisible)}" +
                               $" on screen; " +
                               $"size {Vec(visible.size)} m; its middle is at {Vec(offset)} from the " +
                               "character's feet (x to its right, y up, z forward, in the pose of the moment)");
@@ -334,21 +334,21 @@ internal sealed class JewelryDiagnostics : MonoBehaviour
                 {
                     float distance = Vector3.Distance(visible.center, parent.position);
                     // Metres become millimetres, rounded, so 0.0123 is written "12".
-                    answer.Append($" and {distance * 1000f:0} mm from the bone");
+                    report.Append($" and {distance * 1000f:0} mm from the bone");
                     if (piece is { Placed: true })
                     {
-                        answer.Append($" (built for {piece.CentreFromJoint(fitted) * 1000f:0} mm; " +
+                        report.Append($" (built for {piece.CentreFromJoint(fitted) * 1000f:0} mm; " +
                                       "these should agree to within a few mm)");
                     }
                 }
 
-                answer.Append('.');
+                report.Append('.');
 
                 // What draws it: each renderer's state, layer, material and shader.
                 foreach (Renderer renderer in renderers)
                 {
                     Material material = renderer.sharedMaterial;
-                    answer.AppendLine()
+                    report.AppendLine()
                         .Append($"  renderer '{renderer.name}': enabled {renderer.enabled}, " +
                                 $"layer {LayerMask.LayerToName(renderer.gameObject.layer)}, " +
                                 (material
@@ -358,7 +358,7 @@ internal sealed class JewelryDiagnostics : MonoBehaviour
                 }
             }
 
-            Say(answer.ToString());
+            Say(report.ToString());
         }
     }
 
