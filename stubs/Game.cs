@@ -66,11 +66,11 @@ public static class Game
 public static class Utils
 {
     /// <summary>The first transform of that name below the parent, at any depth.</summary>
-    public static Transform FindChild(Transform aParent, string aName)
+    public static Transform FindChild(Transform parent, string name)
     {
-        foreach (Transform child in aParent)
+        foreach (Transform child in parent)
         {
-            Transform found = child.name == aName ? child : FindChild(child, aName);
+            Transform found = child.name == name ? child : FindChild(child, name);
             if (found)
             {
                 return found;
