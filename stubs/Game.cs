@@ -116,7 +116,7 @@ public class ItemDrop : MonoBehaviour
     }
 }
 
-public class Piece : MonoBehaviour
+public class Piece
 {
     public class Requirement
     {

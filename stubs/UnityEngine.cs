@@ -293,16 +293,8 @@ public sealed class Shader : Object
 
 public struct LayerMask
 {
-    public static string LayerToName(int layer)
-        => layer switch
-        {
-            0 => "Default",
-            1 => "TransparentFX",
-            2 => "Ignore Raycast",
-            4 => "Water",
-            5 => "UI",
-            _ => "",
-        };
+    /// <summary>Only layer 0 has a name here: nothing is put on another layer.</summary>
+    public static string LayerToName(int layer) => layer == 0 ? "Default" : "";
 }
 
 public struct Vector3(float x, float y, float z)
